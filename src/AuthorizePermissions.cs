@@ -109,7 +109,7 @@ namespace SecurityManager {
 
 
         bool runValidationChecks(Dictionary<string, string> headersDictionary) {
-            return IpValidation(headersDictionary);
+            return IpValidation(headersDictionary) && BlackListValidation(headersDictionary);
         }
 
         bool IpValidation(Dictionary<string, string> headersDictionary) {

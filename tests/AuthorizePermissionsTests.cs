@@ -55,6 +55,14 @@ namespace SecurityManager.Tests {
             Assert.Equal(HttpStatusCode.OK, Rest().Key);
         }
 
+        [Fact]
+        public void Black_listed_clients_are_refused_unless_an_exception_lets_them_through() {
+            Assert.Equal(HttpStatusCode.Unauthorized, Rest("User-Agent", "RestSharp/105.2.3.0").Key);
+            Assert.Equal(HttpStatusCode.Unauthorized, Rest("ApplicationType", "customapplication").Key);
+            Assert.Equal(HttpStatusCode.OK, Rest("User-Agent", "RestSharp/106.15.0.0").Key);
+            Assert.Equal(HttpStatusCode.OK, Rest("User-Agent", "RestSharp/105.2.3.0", "ApplicationType", "comercial").Key);
+        }
+
         static KeyValuePair<HttpStatusCode, string> Soap() {
             return Post("soap", "text/xml; charset=utf-8", Envelope, "SOAPAction", "\"http://tempuri.org/IEchoService/Echo\"");
         }
