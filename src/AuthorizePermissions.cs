@@ -77,12 +77,11 @@ namespace SecurityManager {
 
         bool validateSOAPService(Message requestMessage) {
             var headersDictionary = new Dictionary<string, string>();
-            headersDictionary.Add("ipConsumer",getIPConsumer(requestMessage));
-
             for (int x = 0; x < requestMessage.Headers.Count; x++) {
-                var headerValue = requestMessage.Headers.GetHeader<string>(x);
+                var headerValue = requestMessage.Headers.GetReaderAtHeader(x).ReadString();
                 headersDictionary[requestMessage.Headers[x].Name] = headerValue;
             }
+            headersDictionary["ipConsumer"] = getIPConsumer(requestMessage);
             
             return runValidationChecks(headersDictionary);
         }
@@ -98,10 +97,10 @@ namespace SecurityManager {
                 httpMethod = httpProperty.Method;
 
                 if (httpRequestMessageProperty != null) {
-                    headersDictionary.Add("ipConsumer", getIPConsumer(requestMessage));
                     foreach (var strHeader in httpProperty.Headers.AllKeys) {
                         headersDictionary[strHeader] = httpRequestMessageProperty.Headers[strHeader];
                     }
+                    headersDictionary["ipConsumer"] = getIPConsumer(requestMessage);
                 }
             }
             return runValidationChecks(headersDictionary);

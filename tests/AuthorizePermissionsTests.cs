@@ -12,7 +12,7 @@ namespace SecurityManager.Tests {
     public class AuthorizePermissionsTests : IDisposable {
         static readonly Uri BaseAddress = new Uri("http://127.0.0.1:" + FreePort() + "/");
         static readonly ServiceHost Host = Example.Program.Start(BaseAddress);
-        const string Envelope = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><Echo xmlns=\"http://tempuri.org/\"><text>hola</text></Echo></s:Body></s:Envelope>";
+        const string Envelope = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Header>{0}</s:Header><s:Body><Echo xmlns=\"http://tempuri.org/\"><text>hola</text></Echo></s:Body></s:Envelope>";
 
         readonly TextWriter error = Console.Error;
         readonly StringWriter log = new StringWriter();
@@ -30,12 +30,14 @@ namespace SecurityManager.Tests {
             var served = Soap();
             Assert.Equal(HttpStatusCode.OK, served.Key);
             Assert.Contains("<EchoResult>hola</EchoResult>", served.Value);
+            Assert.Equal(HttpStatusCode.OK, Soap("<ReplyTo xmlns=\"http://www.w3.org/2005/08/addressing\"><Address>http://127.0.0.1/</Address></ReplyTo>").Key);
 
             IPManagement.whiteList = new List<string> { "127.0.0.2" };
             var refused = Soap();
             Assert.Equal(HttpStatusCode.InternalServerError, refused.Key);
             Assert.Contains("Unauthorized</faultstring>", refused.Value);
             Assert.Contains("Acceso Denegado. La dirección 127.0.0.1 no se encuentra", log.ToString());
+            Assert.Contains("Unauthorized</faultstring>", Soap("<ipConsumer xmlns=\"\">127.0.0.2</ipConsumer>").Value);
         }
 
         [Fact]
@@ -46,6 +48,7 @@ namespace SecurityManager.Tests {
 
             IPManagement.whiteList = new List<string> { "127.0.0.2" };
             Assert.Equal(HttpStatusCode.Unauthorized, Rest().Key);
+            Assert.Equal(HttpStatusCode.Unauthorized, Rest("ipConsumer", "127.0.0.2").Key);
         }
 
         [Fact]
@@ -63,8 +66,8 @@ namespace SecurityManager.Tests {
             Assert.Equal(HttpStatusCode.OK, Rest("User-Agent", "RestSharp/105.2.3.0", "ApplicationType", "comercial").Key);
         }
 
-        static KeyValuePair<HttpStatusCode, string> Soap() {
-            return Post("soap", "text/xml; charset=utf-8", Envelope, "SOAPAction", "\"http://tempuri.org/IEchoService/Echo\"");
+        static KeyValuePair<HttpStatusCode, string> Soap(string header = "") {
+            return Post("soap", "text/xml; charset=utf-8", string.Format(Envelope, header), "SOAPAction", "\"http://tempuri.org/IEchoService/Echo\"");
         }
 
         static KeyValuePair<HttpStatusCode, string> Rest(params string[] headers) {
