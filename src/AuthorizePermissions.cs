@@ -40,14 +40,12 @@ namespace SecurityManager {
             Message requestMessage = OperationContext.Current.RequestContext.RequestMessage;
             var bSecurity = requestMessage.Version.Envelope == EnvelopeVersion.Soap11 || requestMessage.Version.Envelope == EnvelopeVersion.Soap12;
             if (bSecurity) {
-                var msg = "\nPetición SOAP detectada:";
-                Console.WriteLine(msg);
+                Console.WriteLine("\nPetición SOAP detectada:");
                 bValid = validateSOAPService(requestMessage);
             }
 
             else {
-                var msg1 = "\nPetición REST detectada: " + requestMessage.Properties.Via.AbsoluteUri;
-                Console.WriteLine(msg1);
+                Console.WriteLine("\nPetición REST detectada: " + requestMessage.Properties.Via.AbsoluteUri);
                 bValid = validateRESTService(requestMessage);
             }
 
@@ -90,11 +88,9 @@ namespace SecurityManager {
             var headersDictionary = new Dictionary<string, string>();
 
             var httpRequestMessageProperty = OperationContext.Current.IncomingMessageProperties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
-            string httpMethod = string.Empty;
 
             if (httpRequestMessageProperty != null) {
                 var httpProperty = requestMessage.Properties["httpRequest"] as HttpRequestMessageProperty;
-                httpMethod = httpProperty.Method;
 
                 if (httpRequestMessageProperty != null) {
                     foreach (var strHeader in httpProperty.Headers.AllKeys) {
@@ -128,8 +124,7 @@ namespace SecurityManager {
 
             IValidator validator = new BlackListValidator();
             validator.inicializeData(headersDictionary);
-            var B = validator.validate();
-            return B;
+            return validator.validate();
         }
 
 
