@@ -90,7 +90,7 @@ namespace SecurityManager {
             var httpRequestMessageProperty = OperationContext.Current.IncomingMessageProperties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 
             if (httpRequestMessageProperty != null) {
-                var httpProperty = requestMessage.Properties["httpRequest"] as HttpRequestMessageProperty;
+                var httpProperty = requestMessage.Properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 
                 if (httpRequestMessageProperty != null) {
                     foreach (var strHeader in httpProperty.Headers.AllKeys) {
