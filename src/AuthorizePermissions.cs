@@ -38,8 +38,8 @@ namespace SecurityManager {
         public object Invoke(object instance, object[] inputs, out object[] outputs) {
             var bValid = false;
             Message requestMessage = OperationContext.Current.RequestContext.RequestMessage;
-            var bSecurity = requestMessage.Version.Envelope == EnvelopeVersion.Soap11 || requestMessage.Version.Envelope == EnvelopeVersion.Soap12;
-            if (bSecurity) {
+            var bSoap = requestMessage.Version.Envelope == EnvelopeVersion.Soap11 || requestMessage.Version.Envelope == EnvelopeVersion.Soap12;
+            if (bSoap) {
                 Console.WriteLine("\nPetición SOAP detectada:");
                 bValid = validateSOAPService(requestMessage);
             }
